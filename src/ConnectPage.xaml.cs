@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using A;
+using NR = SmartConnection.App;
 
 namespace SmartConnection {
     public partial class ConnectPage : UserControl {
@@ -139,7 +140,7 @@ namespace SmartConnection {
         }
 
         private void comboServer_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            if (!this.comboCountry.HasItems)
+            if (!this.comboServer.HasItems)
                 return;
             NR.ConnectServer = (Server)this.comboServer.SelectedItem;
         }
@@ -150,7 +151,7 @@ namespace SmartConnection {
             // pressed, whatever state the connection is in by then.
             if (NR.ConnectService.EName == Services.OpenVPN || NR.ConnectService.EName == Services.VPN || NR.ConnectService.EName == Services.OpenConnect || NR.ConnectService.EName == Services.Kerio)
                 try {
-                    new Thread(delegate {
+                    new Thread(delegate () {
                         // A background thread does not keep the process alive while it sleeps.
                         Thread.CurrentThread.IsBackground = true;
                         Thread.Sleep(10000);
@@ -198,7 +199,7 @@ namespace SmartConnection {
         private void Service_OnStatusChanged(object sender, LoadingStatusEventArgs e) {
             DispatchHelper.UiInvoke(delegate {
                 // Connecting shows a fixed text; any other status shows its enum name.
-                if (e.Status == DialogStatus.Connecting)
+                if (e.Status == LoadingStatus.Connecting)
                     App.Window.LoadingText = FN.U(13215);
                 else
                     App.Window.LoadingText = e.Status.ToString();

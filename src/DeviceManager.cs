@@ -135,7 +135,7 @@ namespace SmartConnection
         }
 
         public Boolean Disable() {
-            var Arguments = @"restart *" + HardwareId + @"* < ""y""";
+            var Arguments = @"disable *" + HardwareId + @"* < ""y""";
             var ExecuteResult = Execute(Arguments);
             return MatchedDevice(ExecuteResult) > 0;
         }

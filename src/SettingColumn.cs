@@ -33,7 +33,7 @@ namespace SmartConnection
     /// </summary>
     public class Storage
     {
-        private LiteCollection<SettingColumn> LiteCollection { get; set; }
+        private ILiteCollection<SettingColumn> LiteCollection { get; set; }
         private SettingColumn Column { get; set; }
         public JUserAccount UserAccount { get => Column.UserAccount; set { Column.UserAccount = value; Sync(); } }
         public List<Server> Servers { get => Column.Servers; set { Column.Servers = value; Sync(); } }
@@ -51,7 +51,7 @@ namespace SmartConnection
         {
             // The database lives in a per-user AppData folder, e.g.
             // %AppData%\App.Name\App.Name.db.
-            string FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.Name);
+            string FolderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.Name);
             if (Directory.Exists(FolderPath) == false)
             {
                 DirectoryInfo U = Directory.CreateDirectory(FolderPath);
