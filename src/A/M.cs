@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SmartConnection;
+
+namespace A
+{
+    /// <summary>
+    /// The connect service of one VPN service: its protocols and stored default protocol, and the
+    /// connection attempt, whose connector's events it raises again as its own.
+    /// </summary>
+    class M
+    {
+        /// <summary>Connected.</summary>
+        public event EventHandler R;
+        /// <summary>An error ended the attempt.</summary>
+        public event EventHandler<ErrorEventArgs> V;
+        /// <summary>The attempt's status changed.</summary>
+        public event EventHandler<LoadingStatusEventArgs> U;
+        /// <summary>Disconnected on request.</summary>
+        public event EventHandler N;
+        /// <summary>The attempt was cancelled.</summary>
+        public event EventHandler Q;
+        /// <summary>The connection dropped without a request.</summary>
+        public event EventHandler J;
+
+        VPNXP vpn;
+
+        public M(Services service, bool flag)
+        {
+            EName = service;
+        }
+
+        public Services EName { get; }
+
+        public bool HasProtocols => EName == Services.VPN || EName == Services.OpenVPN;
+
+        /// <summary>The service's protocols that a server of this service in the country offers.</summary>
+        public List<object> C(string country)
+        {
+            List<Server> servers = App.Storage.Servers.Where(s => s.Service == EName && s.Country == country).ToList();
+            Array protocols = EName == Services.VPN ? Enum.GetValues(typeof(VPN.Protocols)) : Enum.GetValues(typeof(OpenVPN.Protocols));
+            return protocols.Cast<object>().Where(p => servers.Any(s => s.Protocol.Contains(p.ToString()))).ToList();
+        }
+
+        /// <summary>The stored default protocol.</summary>
+        public object A() => EName == Services.VPN ? (object)VPNXP.DefaultProtocol : App.Storage.OpenVPN_Protocol;
+
+        /// <summary>Stores protocol as the default.</summary>
+        public void P(string protocol)
+        {
+            if (EName == Services.VPN)
+                VPNXP.DefaultProtocol = protocol.ToEnum<VPN.Protocols>();
+            else
+                App.Storage.OpenVPN_Protocol = protocol.ToEnum<OpenVPN.Protocols>();
+        }
+
+        /// <summary>Starts a connection attempt to App.ConnectServer.</summary>
+        public void O()
+        {
+            if (EName != Services.VPN)
+            {
+                V?.Invoke(this, new ErrorEventArgs(ErrorStatus.Custom, $"No connector for {EName} is available."));
+                return;
+            }
+            vpn = new VPNXP();
+            vpn.OnConnected += (s, e) => R?.Invoke(this, e);
+            vpn.OnError += (s, e) => V?.Invoke(this, e);
+            vpn.OnStatusChanged += (s, e) => U?.Invoke(this, e);
+            vpn.OnDisconnected += (s, e) => N?.Invoke(this, e);
+            vpn.OnCanceled += (s, e) => Q?.Invoke(this, e);
+            vpn.OnUnexpectedlyDisconnected += (s, e) => J?.Invoke(this, e);
+            vpn.Connect();
+        }
+
+        public void Cancel() => vpn?.CancelConnection();
+
+        public void Disconnect() => vpn?.Disconnect();
+    }
+}
