@@ -5,6 +5,9 @@ namespace SmartConnection
 {
 	public partial class PasswordPage : UserControl
 	{
+		/// <summary>The Status of a change-password reply that reports success.</summary>
+		public const string result_success = "success";
+
 		public PasswordPage()
 		{
 			InitializeComponent();
