@@ -162,8 +162,8 @@ namespace SmartConnection
         }
 
         private int MatchedDevice(String Result) {
-            // Captures the single digit right before "matching". With no match the count is 0.
-            var RegexMatched = new Regex(@"(\d)\s*matching");
+            // Captures the number right before "matching". With no match the count is 0.
+            var RegexMatched = new Regex(@"(\d+)\s*matching");
             var Matched = RegexMatched.Match(Result);
 
             if (Matched.Success) {
@@ -178,7 +178,7 @@ namespace SmartConnection
         }
 
         public String Execute(String arguments) {
-            var process = new Process();
+            using var process = new Process();
             var startInfo = new ProcessStartInfo {
                 FileName = _devCon,
                 Arguments = arguments,

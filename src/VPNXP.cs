@@ -295,6 +295,8 @@ namespace SmartConnection
         {
             Phonebook?.Dispose();
             Dialer?.Dispose();
+            if (_watcher == null)
+                return;
             _watcher.Handle = null;
             _watcher.EnableRaisingEvents = false;
             _watcher?.Dispose();

@@ -182,9 +182,10 @@ namespace A
 
         internal static byte[] Decompress(long cikvalue, Stream stream)
         {
-            // On any failure the unpack is tried once more, outside the lock.
+            // On any failure the unpack is tried once more from the same start, under the lock.
+            long start = stream.Position;
             try { return Unzip(stream); }
-            catch { return Unzip(97, stream); }
+            catch { stream.Position = start; return Unzip(stream); }
         }
 
         internal static byte[] Unzip(long cikvalue, object stream)
@@ -239,8 +240,8 @@ namespace A
                     else
                         inflatedStream.Capacity = memStreamMax;
                 }
-                // The shared buffer is written again from the start.
-                inflatedStream.Position = 0;
+                // The shared buffer is emptied and written again from the start.
+                inflatedStream.SetLength(0);
 
                 ICryptoTransform des = ddes.CreateDecryptor();
 
@@ -285,7 +286,7 @@ namespace A
                     else
                         gzipOut.Capacity = memStreamMin;
                 }
-                gzipOut.Position = 0;
+                gzipOut.SetLength(0);
 
                 // DeflateStream expects raw deflate data without a gzip header.
                 DeflateStream backStream = new DeflateStream(inputStream, CompressionMode.Decompress);
@@ -300,7 +301,7 @@ namespace A
                     if (nRead > 0)
                         gzipOut.Write(gzBuffer, 0, nRead);
 
-                } while (nRead >= bufferSize);
+                } while (nRead > 0);
 
                 ms = gzipOut;
             }
