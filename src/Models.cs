@@ -114,7 +114,7 @@ namespace SmartConnection
 
     public class RouteWrapper
     {
-        public class I
+        public class Route
         {
         }
     }

@@ -23,7 +23,7 @@ namespace SmartConnection.Helpers {
     /// other Length helpers.
     /// </summary>
     internal sealed class RouteArrayLength {
-        internal static nuint Get(SmartConnection.RouteWrapper.I[] routes) {
+        internal static nuint Get(SmartConnection.RouteWrapper.Route[] routes) {
 return (nuint)routes.Length;
         }
     }
