@@ -34,7 +34,7 @@ namespace A
                 for (var i = 0; i < subKeysName.Length; i++)
                 {
                     var subKeyName = subKeysName[i];
-                    RegistryKey currentSubNode = UninstallNode.OpenSubKey(AN.U(subKeyName, FN.U(2274)));
+                    RegistryKey currentSubNode = UninstallNode.OpenSubKey(subKeyName + FN.U(2274));
 
                     // Subkeys that cannot be opened are skipped.
                     if (currentSubNode == null)
@@ -62,7 +62,7 @@ namespace A
             {
                 // Throws when no program was matched, because the raw value is null then. Check
                 // IsInstalled first.
-                return AN.U(GetApplicationValue(FN.U(2022)).Replace(FN.U(2053), FN.U(2058)).Replace(FN.U(2065), FN.U(2058)).Replace(FN.U(2070), "").Trim(), FN.U(2093));
+                return GetApplicationValue(FN.U(2022)).Replace(FN.U(2053), FN.U(2058)).Replace(FN.U(2065), FN.U(2058)).Replace(FN.U(2070), "").Trim() + FN.U(2093);
             }
         }
 
@@ -114,8 +114,8 @@ namespace A
         static readonly int memStreamMax = int.MaxValue;
         static readonly int memStreamMin = int.MinValue;
 
-        static readonly MemoryStream inflatedStream = KF.ro;
-        static readonly MemoryStream gzipOut = KF.ro;
+        static readonly MemoryStream inflatedStream;
+        static readonly MemoryStream gzipOut;
 
         static PackedResource()
         {
@@ -146,14 +146,14 @@ namespace A
                 if (i < 0)
                     i = fname.IndexOf("publickeytoken=");
                 if (i < 0)
-                    return UV.sc;
+                    return null;
 
                 // 15 is the length of "PublicKeyToken=".
                 i += 15;
 
                 // assembly was not signed
                 if (fname[i] == 'N' || fname[i] == 'n')
-                    return UV.sc;
+                    return null;
 
                 // assembly was signed
                 string p = fname.Substring(i, 16);
@@ -190,8 +190,8 @@ namespace A
 
         internal static byte[] Unzip(long cikvalue, object stream)
         {
-            Stream inputStream = YF.U(stream);
-            MemoryStream ms = KF.ro;
+            Stream inputStream = (Stream)stream;
+            MemoryStream ms = null;
 
             int i;
             // Skips three leading bytes. The fourth byte holds the flags.
@@ -208,12 +208,12 @@ namespace A
             {
                 DESCryptoServiceProvider ddes = new DESCryptoServiceProvider();
 
-                byte[] iv = IJ.U(8);
+                byte[] iv = new byte[8];
                 // After the flag byte, the header holds an 8-byte IV and then an 8-byte DES key.
                 inputStream.Read(iv, 0, 8);
                 ddes.IV = iv;
 
-                byte[] compPublicKey = IJ.U(8);
+                byte[] compPublicKey = new byte[8];
                 inputStream.Read(compPublicKey, 0, 8);
 
                 bool keyIsNull = true;
@@ -249,8 +249,8 @@ namespace A
                 int blockSize = des.InputBlockSize;
                 int outBlockSize = des.OutputBlockSize;
 
-                byte[] outBlock = IJ.U(des.OutputBlockSize);
-                byte[] inBlock = IJ.U(des.InputBlockSize);
+                byte[] outBlock = new byte[des.OutputBlockSize];
+                byte[] inBlock = new byte[des.InputBlockSize];
 
                 i = (int)inputStream.Position;
                 // Every block except the last goes through TransformBlock. The last block, which
@@ -291,7 +291,7 @@ namespace A
                 // DeflateStream expects raw deflate data without a gzip header.
                 DeflateStream backStream = new DeflateStream(inputStream, CompressionMode.Decompress);
                 int bufferSize = 1000;
-                byte[] gzBuffer = IJ.U(bufferSize);
+                byte[] gzBuffer = new byte[bufferSize];
 
                 int nRead;
                 do
@@ -310,7 +310,7 @@ namespace A
                 return ms.ToArray();
 
             // Without a result buffer, the bytes left after the header are returned unchanged.
-            byte[] bytes = IJ.U((int)(inputStream.Length - inputStream.Position));
+            byte[] bytes = new byte[(int)(inputStream.Length - inputStream.Position)];
             int readCount = inputStream.Read(bytes, 0, (int)(bytes.Length));
 
             return bytes;
