@@ -68,15 +68,13 @@ namespace A
 
         RegistryKey GetRegistryNode(string subkey)
         {
-            int registryRoot = (int)RegistryHive.LocalMachine;
-
             RegistryView view;
             if (Environment.Is64BitOperatingSystem)
                 view = RegistryView.Registry64;
             else
                 view = RegistryView.Registry32;
 
-            RegistryKey rootKey = RegistryKey.OpenBaseKey((RegistryHive)registryRoot, view);
+            RegistryKey rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
             // An empty subkey returns the base key itself. A missing subkey yields null, which
             // makes the constructor's scan fail quietly.
             if (string.IsNullOrEmpty(subkey))
@@ -247,7 +245,6 @@ namespace A
 
 
                 int blockSize = des.InputBlockSize;
-                int outBlockSize = des.OutputBlockSize;
 
                 byte[] outBlock = new byte[des.OutputBlockSize];
                 byte[] inBlock = new byte[des.InputBlockSize];
@@ -259,16 +256,16 @@ namespace A
                 // bytes at 36 are finished.
                 while (i + blockSize < inputStream.Length)
                 {
-                    int inCount = inputStream.Read(inBlock, 0, blockSize);
+                    inputStream.Read(inBlock, 0, blockSize);
                     int outCount = des.TransformBlock(inBlock, 0, blockSize, outBlock, 0);
                     inflatedStream.Write(outBlock, 0, outCount);
                     i += blockSize;
                 }
 
-                int inBlockRemaining = inputStream.Read(inBlock, 0, (int)(inputStream.Length - i));
+                inputStream.Read(inBlock, 0, (int)(inputStream.Length - i));
                 byte[] finalBlock = des.TransformFinalBlock(inBlock, 0, (int)(inputStream.Length - i));
 
-                inflatedStream.Write(finalBlock, 0, (int)finalBlock.Length);
+                inflatedStream.Write(finalBlock, 0, finalBlock.Length);
 
                 // The decrypted buffer becomes the input for the deflate step.
                 inputStream = inflatedStream;
@@ -311,7 +308,7 @@ namespace A
 
             // Without a result buffer, the bytes left after the header are returned unchanged.
             byte[] bytes = new byte[(int)(inputStream.Length - inputStream.Position)];
-            int readCount = inputStream.Read(bytes, 0, (int)(bytes.Length));
+            inputStream.Read(bytes, 0, bytes.Length);
 
             return bytes;
         }
