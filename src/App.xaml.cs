@@ -17,7 +17,7 @@ namespace SmartConnection
         public static MainWindow Window { get; private set; }
         public static HomePage HomePage => new HomePage();
         public static ServiceInfo SelectedService { get; set; }
-        internal static M ConnectService { get; set; }
+        internal static ConnectService ConnectService { get; set; }
         public static string ConnectCountry { get; set; }
         public static Server ConnectServer { get; set; }
         public static Protocols ConnectProtocol { get; set; }

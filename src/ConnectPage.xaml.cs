@@ -33,13 +33,13 @@ namespace SmartConnection {
         private void comboService_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             Services service = ((ServiceItem)this.comboService.SelectedItem).Service.Name;
             NR.SelectedService = ((ServiceItem)this.comboService.SelectedItem).Service;
-            NR.ConnectService = new M(service, true);
-            NR.ConnectService.R += this.Service_OnConnected;
-            NR.ConnectService.V += this.Service_OnError;
-            NR.ConnectService.U += this.Service_OnStatusChanged;
-            NR.ConnectService.N += this.Service_OnDisconnected;
-            NR.ConnectService.Q += this.ConnectService_OnCanceled;
-            NR.ConnectService.J += this.ConnectService_OnUnexpectedlyDisconnected;
+            NR.ConnectService = new ConnectService(service, true);
+            NR.ConnectService.OnConnected += this.Service_OnConnected;
+            NR.ConnectService.OnError += this.Service_OnError;
+            NR.ConnectService.OnStatusChanged += this.Service_OnStatusChanged;
+            NR.ConnectService.OnDisconnected += this.Service_OnDisconnected;
+            NR.ConnectService.OnCanceled += this.ConnectService_OnCanceled;
+            NR.ConnectService.OnUnexpectedlyDisconnected += this.ConnectService_OnUnexpectedlyDisconnected;
             // Stored so the next load preselects this service.
             NR.Storage.Service = service;
             this.comboCountry.Items.Clear();
@@ -76,7 +76,7 @@ namespace SmartConnection {
             this.listProtocol.Children.Clear();
             // Services with protocols fill the server list from RadioProtocol_Checked, not here.
             if (NR.ConnectService.HasProtocols) {
-                List<object> protocols = NR.ConnectService.C(NR.ConnectCountry);
+                List<object> protocols = NR.ConnectService.GetProtocols(NR.ConnectCountry);
                 if (protocols.Count > 0) {
                     this.lbl_Protocol.Visible();
                     foreach (object o in protocols) {
@@ -95,10 +95,10 @@ namespace SmartConnection {
                         // below fills the server list.
                         r.Checked += this.RadioProtocol_Checked;
                         // A single protocol is always checked; otherwise the one whose text equals
-                        // A() is checked.
+                        // GetDefaultProtocol() is checked.
                         if (protocols.Count == 1)
                             r.IsChecked = true;
-                        else if (o.ToString() == NR.ConnectService.A().ToString())
+                        else if (o.ToString() == NR.ConnectService.GetDefaultProtocol().ToString())
                             r.IsChecked = true;
                     }
                 }
@@ -121,7 +121,7 @@ namespace SmartConnection {
         private void RadioProtocol_Checked(object sender, RoutedEventArgs e) {
             string protocol = ((RadioButton)sender).Content.ToString();
             NR.ConnectProtocol = Extentions.ToEnum<Protocols>(protocol);
-            NR.ConnectService.P(protocol);
+            NR.ConnectService.SetDefaultProtocol(protocol);
             // Protocol is matched as a substring of server.Protocol.
             IEnumerable<Server> servers = NR.Storage.Servers.Where(server => server.Country == NR.ConnectCountry && server.Service == NR.ConnectService.EName && server.Protocol.Contains(protocol));
             this.comboServer.Items.Clear();
@@ -173,8 +173,8 @@ namespace SmartConnection {
                     result = Dns.GetHostAddresses(input)[0];
                 } catch {}
                 NR.ConnectServer.IpAddress = result == null ? FN.U(13200).Tr() : result.ToString();
-                // O() runs even when resolution failed.
-                NR.ConnectService.O();
+                // Connect() runs even when resolution failed.
+                NR.ConnectService.Connect();
             }, delegate { });
         }
 

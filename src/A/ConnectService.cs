@@ -9,24 +9,24 @@ namespace A
     /// The connect service of one VPN service: its protocols and stored default protocol, and the
     /// connection attempt, whose connector's events it raises again as its own.
     /// </summary>
-    class M
+    class ConnectService
     {
         /// <summary>Connected.</summary>
-        public event EventHandler R;
+        public event EventHandler OnConnected;
         /// <summary>An error ended the attempt.</summary>
-        public event EventHandler<ErrorEventArgs> V;
+        public event EventHandler<ErrorEventArgs> OnError;
         /// <summary>The attempt's status changed.</summary>
-        public event EventHandler<LoadingStatusEventArgs> U;
+        public event EventHandler<LoadingStatusEventArgs> OnStatusChanged;
         /// <summary>Disconnected on request.</summary>
-        public event EventHandler N;
+        public event EventHandler OnDisconnected;
         /// <summary>The attempt was cancelled.</summary>
-        public event EventHandler Q;
+        public event EventHandler OnCanceled;
         /// <summary>The connection dropped without a request.</summary>
-        public event EventHandler J;
+        public event EventHandler OnUnexpectedlyDisconnected;
 
         VPNXP vpn;
 
-        public M(Services service, bool flag)
+        public ConnectService(Services service, bool flag)
         {
             EName = service;
         }
@@ -36,7 +36,7 @@ namespace A
         public bool HasProtocols => EName == Services.VPN || EName == Services.OpenVPN;
 
         /// <summary>The service's protocols that a server of this service in the country offers.</summary>
-        public List<object> C(string country)
+        public List<object> GetProtocols(string country)
         {
             List<Server> servers = App.Storage.Servers.Where(s => s.Service == EName && s.Country == country).ToList();
             Array protocols = EName == Services.VPN ? Enum.GetValues(typeof(VPN.Protocols)) : Enum.GetValues(typeof(OpenVPN.Protocols));
@@ -44,10 +44,10 @@ namespace A
         }
 
         /// <summary>The stored default protocol.</summary>
-        public object A() => EName == Services.VPN ? (object)VPNXP.DefaultProtocol : App.Storage.OpenVPN_Protocol;
+        public object GetDefaultProtocol() => EName == Services.VPN ? (object)VPNXP.DefaultProtocol : App.Storage.OpenVPN_Protocol;
 
         /// <summary>Stores protocol as the default.</summary>
-        public void P(string protocol)
+        public void SetDefaultProtocol(string protocol)
         {
             if (EName == Services.VPN)
                 VPNXP.DefaultProtocol = protocol.ToEnum<VPN.Protocols>();
@@ -56,20 +56,20 @@ namespace A
         }
 
         /// <summary>Starts a connection attempt to App.ConnectServer.</summary>
-        public void O()
+        public void Connect()
         {
             if (EName != Services.VPN)
             {
-                V?.Invoke(this, new ErrorEventArgs(ErrorStatus.Custom, $"No connector for {EName} is available."));
+                OnError?.Invoke(this, new ErrorEventArgs(ErrorStatus.Custom, $"No connector for {EName} is available."));
                 return;
             }
             vpn = new VPNXP();
-            vpn.OnConnected += (s, e) => R?.Invoke(this, e);
-            vpn.OnError += (s, e) => V?.Invoke(this, e);
-            vpn.OnStatusChanged += (s, e) => U?.Invoke(this, e);
-            vpn.OnDisconnected += (s, e) => N?.Invoke(this, e);
-            vpn.OnCanceled += (s, e) => Q?.Invoke(this, e);
-            vpn.OnUnexpectedlyDisconnected += (s, e) => J?.Invoke(this, e);
+            vpn.OnConnected += (s, e) => OnConnected?.Invoke(this, e);
+            vpn.OnError += (s, e) => OnError?.Invoke(this, e);
+            vpn.OnStatusChanged += (s, e) => OnStatusChanged?.Invoke(this, e);
+            vpn.OnDisconnected += (s, e) => OnDisconnected?.Invoke(this, e);
+            vpn.OnCanceled += (s, e) => OnCanceled?.Invoke(this, e);
+            vpn.OnUnexpectedlyDisconnected += (s, e) => OnUnexpectedlyDisconnected?.Invoke(this, e);
             vpn.Connect();
         }
 
