@@ -42,8 +42,7 @@ namespace SmartConnection
             // called.
             IsDisconnectRequested = false;
             ConnectServer = App.ConnectServer;
-            var Protocol = App.ConnectProtocol;
-            VPN.Protocols VPN_Protocol = (VPN.Protocols)Protocol.ToString().ToEnum<VPN.Protocols>();
+            VPN.Protocols VPN_Protocol = App.ConnectProtocol.ToString().ToEnum<VPN.Protocols>();
             // This app's existing connections are hung up and the old phonebook file is deleted,
             // so the file is always rebuilt from the template.
             HangUp();
@@ -53,18 +52,15 @@ namespace SmartConnection
             string Entry = string.Empty;
             if (VPN_Protocol == VPN.Protocols.PPTP)
             {
-                string EntryPPTP = VPN.EntryPPTP;
-                Entry = EntryPPTP;
+                Entry = VPN.EntryPPTP;
             }
             else if (VPN_Protocol == VPN.Protocols.L2TP)
             {
-                string EntryL2TP = VPN.EntryL2TP;
-                Entry = EntryL2TP;
+                Entry = VPN.EntryL2TP;
             }
             // The template's "%%" placeholder becomes the section header, e.g. "[" + EntryName +
             // "]". The entry lookup below matches names containing App.Name.
-            string str1 = Entry.Replace("%%", $"[{EntryName}]");
-            Entry = str1;
+            Entry = Entry.Replace("%%", $"[{EntryName}]");
             Writer.WriteLine(Entry);
             Writer.Close();
             Phonebook = new RasPhoneBook();
@@ -82,8 +78,7 @@ namespace SmartConnection
             }
             if (Phonebook == null)
             {
-                string str2 = "Could not open Phonebook";
-                Error(str2);
+                Error("Could not open Phonebook");
                 return;
             }
             // Takes the first VPN device whose name contains the protocol name, ignoring case.
@@ -108,7 +103,7 @@ namespace SmartConnection
                         rasEntry.Options.UsePreSharedKey = true;
                         // L2TP stores a pre-shared key in the entry's credentials, alongside
                         // UsePreSharedKey.
-                        bool flag = rasEntry.UpdateCredentials(RasPreSharedKey.Client, "SmartConnection");
+                        rasEntry.UpdateCredentials(RasPreSharedKey.Client, "SmartConnection");
                         break;
                     }
             }
@@ -117,7 +112,7 @@ namespace SmartConnection
             {
                 // Update writes the changed properties back to the phonebook file. A failure is
                 // reported and nothing is dialed.
-                bool flag2 = rasEntry.Update();
+                rasEntry.Update();
             }
             catch (Exception ex2)
             {
@@ -134,8 +129,7 @@ namespace SmartConnection
             // The timeout is in milliseconds, so 40000 means 40 seconds, after which DialCompleted
             // reports TimedOut.
             Dialer.Timeout = 40000;
-            RasHandle Handle = Dialer.DialAsync();
-            this.Handle = Handle;
+            Handle = Dialer.DialAsync();
             // The watcher needs the handle returned by DialAsync, so it must be set up after the
             // dial starts. Connected is raised from the watcher, not from DialCompleted.
             NotifyAfterConnected();
@@ -248,8 +242,7 @@ namespace SmartConnection
             if (e.TimedOut)
             {
                 Dispose();
-                string str = "Connection timed out";
-                Error(str);
+                Error("Connection timed out");
                 return;
             }
             if (e.Error != null)
@@ -260,12 +253,10 @@ namespace SmartConnection
                 // exception text.
                 if (RasException.ErrorCode == 1231)
                 {
-                    string str = "Connection attempt canceled";
-                    Error(str);
+                    Error("Connection attempt canceled");
                     return;
                 }
-                string Message = RasException.Message;
-                Error(Message);
+                Error(RasException.Message);
                 return;
             }
             if (!e.Connected)
@@ -273,8 +264,7 @@ namespace SmartConnection
                 if (!e.Cancelled)
                 {
                     Dispose();
-                    string str = "Connection failed";
-                    Error(str);
+                    Error("Connection failed");
                     return;
                 }
             }
@@ -299,7 +289,7 @@ namespace SmartConnection
                 return;
             _watcher.Handle = null;
             _watcher.EnableRaisingEvents = false;
-            _watcher?.Dispose();
+            _watcher.Dispose();
         }
         private void _watcher_Connected(object sender, RasConnectionEventArgs e)
         {
