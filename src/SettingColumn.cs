@@ -54,11 +54,11 @@ namespace SmartConnection
             string FolderPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App.Name);
             if (Directory.Exists(FolderPath) == false)
             {
-                DirectoryInfo U = Directory.CreateDirectory(FolderPath);
+                Directory.CreateDirectory(FolderPath);
             }
             string Path = $@"{FolderPath}\{App.Name}.db";
-            LiteDatabase e = new LiteDatabase(Path);
-            LiteCollection = e.GetCollection<SettingColumn>("SettingColumn");
+            LiteDatabase database = new LiteDatabase(Path);
+            LiteCollection = database.GetCollection<SettingColumn>("SettingColumn");
             // A read failure closes and deletes the database file and restarts the app, so all
             // settings fall back to defaults.
             try
@@ -67,7 +67,7 @@ namespace SmartConnection
             }
             catch
             {
-                e.Dispose();
+                database.Dispose();
                 File.Delete(Path);
                 App.Restart();
             }
@@ -75,7 +75,7 @@ namespace SmartConnection
             // calls target the stored row.
             if (Column == null)
             {
-                BsonValue e2 = LiteCollection.Insert(new SettingColumn());
+                LiteCollection.Insert(new SettingColumn());
                 Column = LiteCollection.FindAll().First();
             }
             // Ensures UserAccount is non-null for callers once construction finishes.
@@ -86,7 +86,7 @@ namespace SmartConnection
         }
         public void Sync()
         {
-            bool rsp = LiteCollection.Update(Column);
+            LiteCollection.Update(Column);
         }
         /// <summary>
         /// Copies only the four server-supplied fields. Credentials, language and protocol choices
