@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace SmartConnection
 {
-    public static class Extentions
+    public static class Extensions
     {
         public static T ToEnum<T>(this string value) where T : struct => (T)Enum.Parse(typeof(T), value);
 
